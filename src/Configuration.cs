@@ -71,6 +71,9 @@ namespace DZ_Calibration
             {
                 if (config != null)
                 {
+                    _CO_Settings = config.CO_Settings;
+                    _CH4_Settings = config.CH4_Settings;
+                    _App_Settings = config.App_Settings;
                     if (config.Com_IP_Settings == null)
                     {
                         _serialPort = null;
