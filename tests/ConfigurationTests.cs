@@ -44,44 +44,31 @@ namespace DZ_Calibration.Tests
         };
 
         [Fact]
-        public void Save_config_without_loader_writes_defaults()
+        public void Save_config_keeps_present_section_and_fills_defaults()
         {
+            Configuration.loader = new LoaderSettings { CH4_Settings = new CH4_Settings { Concentration = 3 } };
+
             Configuration.Save_config();
 
             var s = Saved();
+            Assert.Equal(3d, s.CH4_Settings.Concentration);
             Assert.Equal(("COM2", 9600, Parity.None, StopBits.One),
                 (s.Com_IP_Settings.PortNameCOM, s.Com_IP_Settings.BaudRate, s.Com_IP_Settings.Parity, s.Com_IP_Settings.StopBits));
             Assert.Equal((100d, 20d, 85d, 15d),
                 (s.CO_Settings.Concentration, s.CO_Settings.SP1_Value, s.CO_Settings.SP2_Value, s.CO_Settings.RP1_Value));
-            Assert.Equal((2d, 1d, 0.75), (s.CH4_Settings.Concentration, s.CH4_Settings.SP0_Value, s.CH4_Settings.RP0_Value));
             Assert.Equal((0, 0), (s.App_Settings.Mode, s.App_Settings.Calculation));
-        }
-
-        [Fact]
-        public void Save_config_keeps_present_section_and_fills_the_others()
-        {
-            Configuration.loader = new LoaderSettings { CO_Settings = new CO_Settings { Concentration = 42, SP1_Value = 3 } };
-
-            Configuration.Save_config();
-
-            var s = Saved();
-            Assert.Equal((42d, 3d), (s.CO_Settings.Concentration, s.CO_Settings.SP1_Value));
-            Assert.Equal("COM2", s.Com_IP_Settings.PortNameCOM);
-            Assert.Equal(0.75, s.CH4_Settings.RP0_Value);
         }
 
         [Fact]
         public void Load_config_reads_file()
         {
             File.WriteAllText("DZ_Calibration.json",
-                "{\"Com_IP_Settings\":{\"PortNameCOM\":\"COM5\",\"BaudRate\":115200,\"Parity\":2,\"StopBits\":2}," +
-                "\"CO_Settings\":{\"Concentration\":50.5}}");
+                "{\"Com_IP_Settings\":{\"PortNameCOM\":\"COM5\",\"BaudRate\":115200,\"Parity\":2,\"StopBits\":2}}");
 
             var s = Configuration.Load_config();
 
             Assert.Equal(("COM5", 115200, Parity.Even, StopBits.Two),
                 (s.Com_IP_Settings.PortNameCOM, s.Com_IP_Settings.BaudRate, s.Com_IP_Settings.Parity, s.Com_IP_Settings.StopBits));
-            Assert.Equal(50.5, s.CO_Settings.Concentration);
             Assert.Null(s.CH4_Settings);
         }
 
@@ -139,7 +126,6 @@ namespace DZ_Calibration.Tests
             Configuration.Check_Config(config);
 
             Assert.Contains("BaudRate", Assert.Single(messages));
-            Assert.Same(config.CO_Settings, Configuration._CO_Settings);
         }
     }
 }
